@@ -14,7 +14,7 @@ using Debug = UnityEngine.Debug;
 
 public static class Utilities
 {
-    private const string ENCRYPTION_KEY = "YOUR_BASE64_AES_256_KEY";
+    private const string ENCRYPTION_KEY = "UD7UzltmK0uyLPD5AmZQeXDeNkp76MOo3A85EN7hpZA=";
     /// <summary>
     /// Returns the first Ethernet interface that is up, as hex digits without separators. Other
     /// interface types are ignored, and the fallback text is returned when none match.
