@@ -33,7 +33,7 @@ public class FriendsData
 public static class AccountManager
 {
     public static readonly string HashCodeFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"AppData\LocalLow\ZendeRen\Account\hash_code.touchepas");
-    private const string ApiBaseUrl = "https://fileshare.example/api";
+    public static string ApiBaseUrl = "https://fileshare.example/api";
     public static Account clientAccount;
     public static string[] clientFriends;
 

@@ -99,6 +99,7 @@ public class GameManager : MonoBehaviour
 		LoadIcons();
 		clientId = Utilities.GetMacAddress();
 
+		AccountManager.ApiBaseUrl = settingsManager.GetSettingValue<string>("apiBaseUrl");
 		GetCredentials();
 	}
 
@@ -198,7 +199,7 @@ public class GameManager : MonoBehaviour
 	    var parameter = JsonConvert.SerializeObject(bodyDict);
 	    var postBody = Encoding.UTF8.GetBytes(parameter);
 
-	    using var clientRequest = new UnityWebRequest($"https://files-api.example/api/ICSD/get-files", "POST");
+	    using var clientRequest = new UnityWebRequest($"{AccountManager.ApiBaseUrl}/ICSD/get-files", "POST");
 	    clientRequest.uploadHandler = new UploadHandlerRaw(postBody);
 	    clientRequest.downloadHandler = new DownloadHandlerBuffer();
 	    clientRequest.SetRequestHeader("Content-Type", "application/json");
@@ -301,7 +302,7 @@ public class GameManager : MonoBehaviour
 	    var parameter = JsonConvert.SerializeObject(bodyDict);
 	    var postBody = Encoding.UTF8.GetBytes(parameter);
 
-	    using var request = new UnityWebRequest($"https://files-api.example/api/ICSD/upload", "POST");
+	    using var request = new UnityWebRequest($"{AccountManager.ApiBaseUrl}/ICSD/upload", "POST");
 	    request.uploadHandler = new UploadHandlerRaw(postBody);
 	    request.downloadHandler = new DownloadHandlerBuffer();
 	    request.SetRequestHeader("Content-Type", "application/json");
@@ -342,7 +343,7 @@ public class GameManager : MonoBehaviour
         var parameter = JsonConvert.SerializeObject(bodyDict);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
-        using var request = new UnityWebRequest("https://files-api.example/api/ICSD/download", "POST");
+        using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/download", "POST");
         request.uploadHandler = new UploadHandlerRaw(postBody);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
@@ -428,7 +429,7 @@ public class GameManager : MonoBehaviour
         var parameter = JsonConvert.SerializeObject(bodyDict);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
-        using var request = new UnityWebRequest("https://files-api.example/api/ICSD/rename", "POST");
+        using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/rename", "POST");
         request.uploadHandler = new UploadHandlerRaw(postBody);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
@@ -503,7 +504,7 @@ public class GameManager : MonoBehaviour
         var parameter = JsonConvert.SerializeObject(bodyDict);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
-        using var request = new UnityWebRequest("https://files-api.example/api/Accounts/check", "POST");
+        using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/Accounts/check", "POST");
         request.uploadHandler = new UploadHandlerRaw(postBody);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
@@ -549,7 +550,7 @@ public class GameManager : MonoBehaviour
         var parameter = JsonConvert.SerializeObject(bodyDict);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
-        using var request = new UnityWebRequest("https://files-api.example/api/ICSD/update-friends", "POST");
+        using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/update-friends", "POST");
         request.uploadHandler = new UploadHandlerRaw(postBody);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
@@ -579,7 +580,7 @@ public class GameManager : MonoBehaviour
         var parameter = JsonConvert.SerializeObject(bodyDict);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
-        using var request = new UnityWebRequest("https://files-api.example/api/ICSD/delete", "POST");
+        using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/delete", "POST");
         request.uploadHandler = new UploadHandlerRaw(postBody);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");

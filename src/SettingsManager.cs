@@ -88,4 +88,9 @@ public class SettingsData
     public int gamesPerRow = 3;
 
     public int afterGameStart = 1;
+
+    /// <summary>
+    /// Base address of the web service; the socket address turns its http(s) into ws(s).
+    /// </summary>
+    public string apiBaseUrl = "https://fileshare.example/api";
 }

@@ -26,7 +26,7 @@ public class WebSocketManager : MonoBehaviour
     private IEnumerator ConnectWebSocketCoroutine(string clientId, int general, Action<int?, int?, string> updateProgressCallback, Action<string, string, string> updateEtaCallback)
     {
         webSocket = new ClientWebSocket();
-        Uri serverUri = new Uri("wss://zenderenserver.example/api/ICSD/ws/" + clientId);
+        Uri serverUri = new Uri("ws" + AccountManager.ApiBaseUrl.Substring(4) + "/ICSD/ws/" + clientId);
         Task connectTask = webSocket.ConnectAsync(serverUri, CancellationToken.None);
 
         while (!connectTask.IsCompleted)

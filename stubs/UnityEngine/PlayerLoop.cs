@@ -10,8 +10,8 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Only objects under the roots are in the scene. Each frame: Awake for components not yet
-	/// awake, then Start, then Update, then the coroutines; then Destroy takes effect, and the
-	/// console screen's commands run. An exception
+	/// awake, then Start, then Update, then the coroutines and the console screen's commands; then
+	/// Destroy takes effect. An exception
 	/// is logged as an error and the loop goes on. Application.Quit ends it after the frame.
 	/// </summary>
 	public class PlayerLoop
@@ -69,9 +69,9 @@ namespace UnityEngine
 					if (coroutine.done) behaviour.coroutines.Remove(coroutine);
 				}
 
+			ConsoleScreen.HandleCommands(this);
 			foreach (var gameObject in destroyed.OfType<GameObject>()) gameObject.transform.parent = null;
 			destroyed.Clear();
-			ConsoleScreen.HandleCommands(this);
 			quit = Application.quitRequested;
 		}
 
