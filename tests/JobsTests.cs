@@ -103,7 +103,7 @@ public class JobsTests : IAsyncLifetime
 		var lines = string.Join("\n", ConsoleScreen.Lines(loop));
 		Assert.Contains("Nom \"rapport.pdf\"\n", lines);
 		Assert.Contains("Propriétaire \"Vous\" #4CCC4C\n", lines);
-		Assert.Contains("Taille \"2.0 Ko\"".Replace("2.0", $"{2.0:0.0}"), lines);
+		Assert.Contains($"Taille \"{2.0:0.0} Ko\"", lines);
 		Assert.Contains("Propriétaire \"bruno\" #4C99FF\n", lines);
 		Assert.DoesNotContain("secret.txt", lines);
 		Assert.Equal(1440, roots[0].GetComponent<CanvasScaler>().referenceResolution.y);
