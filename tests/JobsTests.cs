@@ -66,19 +66,19 @@ public class JobsTests : IAsyncLifetime
 		File.WriteAllText(AccountManager.HashCodeFilePath, hashCode);
 		roots = Program.BuildMainScene();
 		loop = new PlayerLoop(roots);
-		Assert.True(loop.RunUntil(() => Home.Shows(loop, shown)), string.Join("\n", ConsoleScreen.Lines(loop)));
+		Wait(shown);
 	}
 
 	/// <summary>Clicks the button on the first line that holds text, once it shows.</summary>
 	private void Click(string text, params string[] answers)
 	{
-		Assert.True(loop.RunUntil(() => Home.Shows(loop, text)), text);
+		Wait(text);
 		Home.Send(loop, answers.Prepend("click " + Home.Line(loop, text)).ToArray());
 	}
 
 	private void Type(string field, string text)
 	{
-		Assert.True(loop.RunUntil(() => Home.Shows(loop, field)), field);
+		Wait(field);
 		Home.Send(loop, $"type {Home.Line(loop, field)} {text}");
 	}
 
