@@ -21,13 +21,11 @@ public class FileLink : MonoBehaviour
 
         icon.sprite = GameManager.Instance.GetIcon(Path.GetExtension(file.name));
         filename.text = file.name;
-        // Replaces every occurrence of the client's username inside the owner text with "Vous",
-        // including occurrences within longer names.
-        owner.text = file.owner.Replace(AccountManager.clientAccount.username, "Vous");
+        // Only an owner that is exactly the client's username is shown as "Vous".
+        owner.text = file.owner == AccountManager.clientAccount.username ? "Vous" : file.owner;
         owner.color = userColor;
-        // The size arrives as a string; int.Parse throws on a non-numeric value or one above about
-        // 2 GB.
-        size.text = Utilities.FormatSize(int.Parse(file.size));
+        // The size arrives as a string; long.Parse throws on a non-numeric value.
+        size.text = Utilities.FormatSize(long.Parse(file.size));
     }
 
     public void ShowFile()

@@ -156,9 +156,12 @@ public class GameManager : MonoBehaviour
     }
     
     private void GetCredentials() {
-	    // Application.Quit does not return early, so execution continues to ReadAllText even when
-	    // the token file is missing.
-	    if (!File.Exists(AccountManager.HashCodeFilePath)) Application.Quit();
+	    // Application.Quit does not return early, so the method returns itself when the token file
+	    // is missing.
+	    if (!File.Exists(AccountManager.HashCodeFilePath)) {
+		    Application.Quit();
+		    return;
+	    }
 	    
 	    var hashCode = File.ReadAllText(AccountManager.HashCodeFilePath);
 	    
@@ -166,14 +169,19 @@ public class GameManager : MonoBehaviour
     }
 
     private void OnCredentialsReceived(string accountInfo) {
-	    // As above, Quit does not stop this method; the parsing below still runs on an empty
-	    // response.
-	    if (string.IsNullOrEmpty(accountInfo)) Application.Quit();
+	    // As above, Quit does not stop this method, so it returns on an empty response.
+	    if (string.IsNullOrEmpty(accountInfo)) {
+		    Application.Quit();
+		    return;
+	    }
 	    
 	    var clientAccountResponse = JsonUtility.FromJson<AccountData>(accountInfo);
 	    AccountManager.clientAccount = clientAccountResponse.data;
 	    
-	    if (string.IsNullOrEmpty(AccountManager.clientAccount.username)) Application.Quit();
+	    if (string.IsNullOrEmpty(AccountManager.clientAccount.username)) {
+		    Application.Quit();
+		    return;
+	    }
 	    accountUsernameText.text = AccountManager.clientAccount.username;
 	    
 	    StartCoroutine(AccountManager.GetFriends(GetFriends));
@@ -277,9 +285,10 @@ public class GameManager : MonoBehaviour
         while (!fileToPartsTask.IsCompleted)
             yield return null;
 
-        // On a faulted split, Process(false) is never called, so the UI stays in the busy state.
+        // A faulted split releases the busy state here, as nothing else will.
         if (fileToPartsTask.IsFaulted) {
 	        Debug.LogError($"Erreur pendant la décomposition du fichier : {fileToPartsTask.Exception}");
+	        Process(false);
 	        yield break;
         }
 
@@ -602,11 +611,10 @@ public class GameManager : MonoBehaviour
 	    if (file == null) return;
 
 	    fileInfoName.text = file.name;
-	    // file.size is parsed as an int, so sizes of 2 GiB or more throw here.
-	    fileInfoSize.text = Utilities.FormatSize(int.Parse(file.size));
-	    // Every occurrence of the user's name inside the owner string is replaced, not only an
-	    // exact match.
-	    fileInfoOwner.text = file.owner.Replace(AccountManager.clientAccount.username, "Vous");
+	    // file.size is parsed as a long, so sizes of 2 GiB or more are shown too.
+	    fileInfoSize.text = Utilities.FormatSize(long.Parse(file.size));
+	    // Only an owner that is exactly the user's name is shown as "Vous".
+	    fileInfoOwner.text = file.owner == AccountManager.clientAccount.username ? "Vous" : file.owner;
 	    fileInfoOwner.color = GetColor(file.owner);
 	    
 	    foreach (Transform child in sharelistContainer) Destroy(child.gameObject);

@@ -34,10 +34,9 @@ public static class Utilities
         return "No MAC Address found.";
     }
     /// <summary>
-    /// Uses binary units with French labels: 1536 gives 1.5 Ko and 1048576 gives 1.0 Mo. An int
-    /// tops out near 2 Go.
+    /// Uses binary units with French labels: 1536 gives 1.5 Ko and 1048576 gives 1.0 Mo.
     /// </summary>
-    public static string FormatSize(int size)
+    public static string FormatSize(long size)
     {
         string format;
         if (size >= 1024 * 1024 * 1024) // GB

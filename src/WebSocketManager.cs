@@ -34,10 +34,11 @@ public class WebSocketManager : MonoBehaviour
             yield return null;
         }
 
-        // Ends here when the connect did not leave the socket Open.
+        // Ends here, with the socket disposed, when the connect did not leave it Open.
         if (webSocket.State != WebSocketState.Open)
         {
-            Debug.LogError($"Failed to connect to {serverUri}, state: {webSocket.State}");
+            Debug.LogError($"Failed to connect to {serverUri}, state: {webSocket.State}, {connectTask.Exception?.GetBaseException().Message}");
+            yield return CloseConnection();
             yield break;
         }
 
@@ -105,13 +106,13 @@ public class WebSocketManager : MonoBehaviour
 
                 // Calculate ETA
                 int remainingPackets = totalPackets - currentPacket;
-                // With 30/120 at 2 s each, 90 * 2 = 180 s, shown as 3m 00s. Hours are not shown,
-                // so 3700 s displays as 1m 40s.
+                // With 30/120 at 2 s each, 90 * 2 = 180 s, shown as 3m 00s. Hours count as minutes,
+                // so 3700 s displays as 61m 40s.
                 float eta = remainingPackets * averagePacketTime;
                 TimeSpan etaTime = TimeSpan.FromSeconds(eta);
 
                 // Format ETA as mm:ss
-                string formattedEta = $"{etaTime.Minutes:D1}m {etaTime.Seconds:D2}s";
+                string formattedEta = $"{(int)etaTime.TotalMinutes:D1}m {etaTime.Seconds:D2}s";
 
                 string progressMessage =
                     $"Progress: {currentPacket}/{totalPackets} paquets. " +

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,15 +45,17 @@ public class JobsTests : IAsyncLifetime
 	private async Task<FileData[]> Files(string hashCode) =>
 		JsonConvert.DeserializeObject<GetFileResponse>(await Post("/ICSD/get-files", new TokenRequest<string>(hashCode))).files;
 
+	private Task<FileData> Seed(string hashCode, string name, byte[] bytes, params string[] friends) => Seed(hashCode, name, bytes, bytes.Length, friends);
+
 	/// <summary>Uploads bytes as the given account, encrypted as the program does, and shares them.</summary>
-	private async Task<FileData> Seed(string hashCode, string name, byte[] bytes, params string[] friends)
+	private async Task<FileData> Seed(string hashCode, string name, byte[] bytes, long size, string[] friends)
 	{
 		var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
 		File.WriteAllBytes(path, bytes);
 		var parts = await Utilities.FileToPartsAsync(path, (general, task, text) => { });
 		using var socket = new ClientWebSocket();
 		await socket.ConnectAsync(new Uri("ws" + api.Substring(4) + "/ICSD/ws/seed"), default);
-		await Post("/ICSD/upload", new UploadRequest<string, long, object, string, string>(name, bytes.Length, parts, "seed", hashCode));
+		await Post("/ICSD/upload", new UploadRequest<string, long, object, string, string>(name, size, parts, "seed", hashCode));
 		await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, default);
 		var file = (await Files(hashCode)).Last();
 		await Post("/ICSD/update-friends", new SharelistRequest<string, string[], string>(file.id, friends, hashCode));
@@ -115,9 +118,10 @@ public class JobsTests : IAsyncLifetime
 	[Fact]
 	public async Task DetailsEnableRenameShareAndDeleteOnlyForTheOwner()
 	{
-		await Seed(Alice, "mien.txt", new byte[10]);
+		await Seed(Alice, "mien.txt", new byte[10], 3L << 30, new string[0]);
 		await Seed(Bruno, "sien.txt", new byte[10], "alice", "chloe");
 		SignIn(Alice, "Nom \"sien.txt\"");
+		Wait($"Taille \"{3.0:0.0} Go\"");
 
 		Select("sien.txt");
 		Wait("Partage \"alice\" #4CCC4C");
@@ -127,6 +131,7 @@ public class JobsTests : IAsyncLifetime
 
 		Select("mien.txt");
 		Wait("Partage \"Aucun\" #808080");
+		Assert.True(Home.Shows(loop, $".     Taille \"{3.0:0.0} Go\""));
 		Assert.True(Home.Shows(loop, "Rename [bouton]") && Home.Shows(loop, "Share [bouton]") && Home.Shows(loop, "Delete [bouton]"));
 	}
 
@@ -141,6 +146,38 @@ public class JobsTests : IAsyncLifetime
 		Wait("Nom \"envoi.txt\"");
 		Wait("Paquets \"1/1 paquets\"");
 		Assert.Equal("alice", (await Files(Alice)).Single().owner);
+
+		// A file that cannot be read ends the upload and frees the buttons.
+		Select("envoi.txt");
+		Click("Upload [bouton]", path + ".absent");
+		loop.RunUntil(() => false, 0.3);
+		Assert.True(Home.Shows(loop, "Delete [bouton]"));
+	}
+
+	[Fact]
+	public async Task TimeLeftCountsTheHours()
+	{
+		// One packet, then a second 0.3 s later: 40 000 more at that pace take over an hour.
+		await using var socketServer = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+		socketServer.UseWebSockets();
+		socketServer.Map("/api/ICSD/ws/{clientId}", async (HttpContext context) =>
+		{
+			using var socket = await context.WebSockets.AcceptWebSocketAsync();
+			foreach (var text in new[] { "1/40001", "2/40001", "complete" })
+			{
+				await socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, default);
+				await Task.Delay(300);
+			}
+		});
+		await socketServer.StartAsync();
+		AccountManager.ApiBaseUrl = socketServer.Urls.First() + "/api";
+		var manager = new GameObject("Progress").AddComponent<WebSocketManager>();
+		loop = new PlayerLoop(manager.gameObject);
+		var eta = "";
+		manager.StartWebSocketProgress("eta", 67, (general, task, text) => { }, (packets, left, speed) => eta = left);
+
+		Assert.True(loop.RunUntil(() => eta.Length > 0), "no time left shown");
+		Assert.True(int.Parse(eta.Split('m')[0]) >= 60, eta);
 	}
 
 	[Fact]
