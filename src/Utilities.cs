@@ -112,10 +112,10 @@ public static class Utilities
                         for (int i = 0; i < base64String.Length; i += chunkSize)
                         {
                             int currentPart = (i / chunkSize) + 1;
-                            Debug.Log($"Création du chunk {currentPart}/{totalChunks} ({50 + Mathf.RoundToInt(((float)currentPart / (float)totalChunks) * 50)}%)");
+                            Debug.Log($"Création du chunk {currentPart}/{totalChunks} ({50 + Mathf.RoundToInt(((float)currentPart / totalChunks) * 50)}%)");
                             // Chunk k of n reports 50 + round(k/n*50), so the last chunk reports
                             // 100.
-                            threadedProgressCallback(null, 50 + Mathf.RoundToInt(((float)currentPart / (float)totalChunks) * 50), null);
+                            threadedProgressCallback(null, 50 + Mathf.RoundToInt(((float)currentPart / totalChunks) * 50), null);
                             // Min shortens the last part to what is left.
                             parts.Add(base64String.Substring(i, System.Math.Min(chunkSize, base64String.Length - i)));
                         }

@@ -87,7 +87,7 @@ public class WebSocketManager : MonoBehaviour
                 int totalPackets = int.Parse(parts[1]);
                 float percentage = (float)currentPacket * 100 / totalPackets;
 
-                updateProgressCallback(general, (int)Mathf.RoundToInt(percentage), "Traitement discord");
+                updateProgressCallback(general, Mathf.RoundToInt(percentage), "Traitement discord");
 
                 // The first packet only starts the clock; the ETA needs a second packet to measure
                 // an interval.
