@@ -321,8 +321,7 @@ public class GameManager : MonoBehaviour
 	    // is in flight, so the socket must be started before SendWebRequest. 67 is the general
 	    // percentage it starts from.
 	    webSocketManager.StartWebSocketProgress(clientId, 67, UpdateProgress, UpdateEta);
-	    var requestResult = request.SendWebRequest();
-	    yield return requestResult;
+	    yield return request.SendWebRequest();
 
 	    // Hides the ETA panel that UpdateEta opened, whether or not the upload succeeded.
 	    anim.SetBool(Expanded, false);
