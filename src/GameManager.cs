@@ -203,8 +203,8 @@ public class GameManager : MonoBehaviour
 	    Process(true);
 	    UpdateProgress(general, -1, "Requête de rafraîchissement");
 
-	    var bodyDict = new TokenRequest<string>(AccountManager.clientAccount.hash_code);
-	    var parameter = JsonConvert.SerializeObject(bodyDict);
+	    var requestBody = new TokenRequest<string>(AccountManager.clientAccount.hash_code);
+	    var parameter = JsonConvert.SerializeObject(requestBody);
 	    var postBody = Encoding.UTF8.GetBytes(parameter);
 
 	    using var clientRequest = new UnityWebRequest($"{AccountManager.ApiBaseUrl}/ICSD/get-files", "POST");
@@ -301,14 +301,14 @@ public class GameManager : MonoBehaviour
     }
 
     private IEnumerator ProcessUploadFile(string filePath, List<string> parts) {
-	    var bodyDict = new UploadRequest<string, long, List<string>, string, string>(
+	    var requestBody = new UploadRequest<string, long, List<string>, string, string>(
 		    Path.GetFileName(filePath),
 		    new FileInfo(filePath).Length,
 		    parts,
 		    clientId,
 		    AccountManager.clientAccount.hash_code
 	    );
-	    var parameter = JsonConvert.SerializeObject(bodyDict);
+	    var parameter = JsonConvert.SerializeObject(requestBody);
 	    var postBody = Encoding.UTF8.GetBytes(parameter);
 
 	    using var request = new UnityWebRequest($"{AccountManager.ApiBaseUrl}/ICSD/upload", "POST");
@@ -343,12 +343,12 @@ public class GameManager : MonoBehaviour
     }
 
     private IEnumerator ProcessDownloadFile(FileData file) {
-        var bodyDict = new DownloadRequest<string, string, string>(
+        var requestBody = new DownloadRequest<string, string, string>(
             file.id, 
             clientId,
             AccountManager.clientAccount.hash_code
         );
-        var parameter = JsonConvert.SerializeObject(bodyDict);
+        var parameter = JsonConvert.SerializeObject(requestBody);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
         using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/download", "POST");
@@ -429,12 +429,12 @@ public class GameManager : MonoBehaviour
     }
     
     private IEnumerator ProcessRenameFile(string newName) {
-        var bodyDict = new RenameRequest<string, string, string>(
+        var requestBody = new RenameRequest<string, string, string>(
             selectedFile.id, 
             newName,
             AccountManager.clientAccount.hash_code
         );
-        var parameter = JsonConvert.SerializeObject(bodyDict);
+        var parameter = JsonConvert.SerializeObject(requestBody);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
         using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/rename", "POST");
@@ -508,8 +508,8 @@ public class GameManager : MonoBehaviour
     }
     
     private IEnumerator ProcessAddUnknown(string username) {
-        var bodyDict = new CheckRequest<string>(username);
-        var parameter = JsonConvert.SerializeObject(bodyDict);
+        var requestBody = new CheckRequest<string>(username);
+        var parameter = JsonConvert.SerializeObject(requestBody);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
         using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/Accounts/check", "POST");
@@ -550,12 +550,12 @@ public class GameManager : MonoBehaviour
     }
     
     private IEnumerator ProcessSharelistFile() {
-        var bodyDict = new SharelistRequest<string, string[], string>(
+        var requestBody = new SharelistRequest<string, string[], string>(
             selectedFile.id, 
             tmpFriends.ToArray(),
             AccountManager.clientAccount.hash_code
         );
-        var parameter = JsonConvert.SerializeObject(bodyDict);
+        var parameter = JsonConvert.SerializeObject(requestBody);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
         using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/update-friends", "POST");
@@ -581,11 +581,11 @@ public class GameManager : MonoBehaviour
     }
     
     private IEnumerator ProcessDeleteFile() {
-        var bodyDict = new DeleteRequest<string, string>(
+        var requestBody = new DeleteRequest<string, string>(
             selectedFile.id, 
             AccountManager.clientAccount.hash_code
         );
-        var parameter = JsonConvert.SerializeObject(bodyDict);
+        var parameter = JsonConvert.SerializeObject(requestBody);
         var postBody = Encoding.UTF8.GetBytes(parameter);
 
         using var request = new UnityWebRequest(AccountManager.ApiBaseUrl + "/ICSD/delete", "POST");
