@@ -278,8 +278,8 @@ public class GameManager : MonoBehaviour
     }
     
     private IEnumerator ProcessFileToParts(string filePath) {
-        // Splits the file on a worker thread into parts of 10485760 bytes (10 MiB). For example, a
-        // 25 MiB file gives three parts: 10, 10 and 5 MiB.
+        // Splits the file on a worker thread: its encrypted base64 text goes in parts of 10485760
+        // characters. For example, a 25 MiB file gives 34952576 characters, so four parts.
         var fileToPartsTask = Utilities.FileToPartsAsync(filePath, ThreadedProgress, 10485760); // Thread
 
         while (!fileToPartsTask.IsCompleted)
