@@ -150,8 +150,7 @@ public class JobsTests : IAsyncLifetime
 		// A file that cannot be read ends the upload and frees the buttons.
 		Select("envoi.txt");
 		Click("Upload [bouton]", path + ".absent");
-		loop.RunUntil(() => false, 0.3);
-		Assert.True(Home.Shows(loop, "Delete [bouton]"));
+		Wait("Delete [bouton]");
 	}
 
 	[Fact]
